@@ -103,13 +103,15 @@ public class PowerPointConversion
             {
                 docIMPR.Close();
                 // Releasing the wrappers after Close and Quit lets the PowerPoint process end.
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(docIMPR);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(docIMPR))
+                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(docIMPR);
                 docIMPR = null;
             }
             if (appIMPR != null)
             {
                 appIMPR.Quit();
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(appIMPR);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(appIMPR))
+                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(appIMPR);
                 appIMPR = null;
             }
 

@@ -64,7 +64,7 @@ public class VisioConversion
 
 
         // This name is handed to the termination timer as the process to kill on timeout.
-        MTPO.TerminationTimer.SetProcess("viso");
+        MTPO.TerminationTimer.SetProcess("visio");
 
         MTPOfficeLib.LogToDebugWindow(logMsg, 0);
 

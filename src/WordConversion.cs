@@ -184,13 +184,15 @@ public class WordConversion
                 wordDoc.Close(ref saveChanges, ref missingValue, ref missingValue);
                 // Releasing the runtime callable wrapper lets the Word process exit once Quit has
                 // run.
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(wordDoc);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(wordDoc))
+                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(wordDoc);
                 wordDoc = null;
             }
             if (appWord != null)
             {
                 appWord.Quit(ref missingValue, ref missingValue, ref missingValue);
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(appWord);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(appWord))
+                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(appWord);
                 appWord = null;
             }
 

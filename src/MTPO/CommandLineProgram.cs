@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using MTPOPublisher;
 using Microsoft.Office.Interop.Excel;
 using Microsoft.Office.Interop.Word;
 using PowerPoint = Microsoft.Office.Interop.PowerPoint;
@@ -540,8 +541,7 @@ namespace MTPO
                             return exitcode;
                         }
 
-                        // A forced extension from -F replaces the real one for both type detection
-                        // and name trimming.
+                        // A forced extension from -F replaces the real one for type detection only.
                         var sourceExt = forcedExtension.Length == 0 ? fileinfo.Extension : forcedExtension;
                         var oType = sourceExt.ToUpperInvariant();
 
@@ -595,12 +595,11 @@ namespace MTPO
                         {
                             // cut the extension from source document
                             var sourceDocWithoutExtension = fileinfo.Name;
-                            if (sourceExt.Length > 0)
+                            if (fileinfo.Extension.Length > 0)
                             {
-                                // Cuts the length of sourceExt from the file name. For example,
-                                // report.docx with no -F becomes report. With -F, the length of
-                                // the forced extension is cut instead.
-                                sourceDocWithoutExtension = sourceDocWithoutExtension.Substring(0, sourceDocWithoutExtension.Length - sourceExt.Length);
+                                // Cuts the file's own extension, also with -F. For example,
+                                // report.docx becomes report, and upload.tmp with -F .docx upload.
+                                sourceDocWithoutExtension = sourceDocWithoutExtension.Substring(0, sourceDocWithoutExtension.Length - fileinfo.Extension.Length);
                             }
                             inputTargetDoc = sourceDocWithoutExtension;
                             if (!exportRangeResultIsPdf)

@@ -1,0 +1,45 @@
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+namespace MTPO.Tests
+{
+    public class TerminationTimerTests
+    {
+        /// <summary>
+        /// Starts a copy of sleep under an Office process name.
+        /// </summary>
+        public static Process StartFake(string name)
+        {
+            var program = Path.Combine(Support.NewFolder(), name);
+            File.Copy("/bin/sleep", program);
+            Support.Run("chmod", "+x \"" + program + "\"");
+            return Process.Start(new ProcessStartInfo(program, "60") { UseShellExecute = false });
+        }
+
+        [Fact]
+        public void KillsOnlyTheProcessStartedAfterInit()
+        {
+            var before = StartFake("winword");
+            try
+            {
+                var timer = new TerminationTimer { isWord = true };
+                timer.Init();
+                var after = StartFake("winword");
+                TerminationTimer.SetProcess("winword");
+                Assert.Equal(after.Id, TerminationTimer.pid);
+
+                timer.Run(11);
+                Assert.True(after.WaitForExit(5000));
+                Thread.Sleep(200);
+                Assert.True(timer.killed);
+                Assert.False(before.HasExited);
+            }
+            finally
+            {
+                before.Kill();
+            }
+        }
+    }
+}
