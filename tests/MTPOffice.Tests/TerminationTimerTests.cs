@@ -32,9 +32,14 @@ namespace MTPO.Tests
 
                 timer.Run(11);
                 Assert.True(after.WaitForExit(5000));
-                Thread.Sleep(200);
+                for (var i = 0; i < 20 && !timer.killed; i++)
+                {
+                    Thread.Sleep(100);
+                }
                 Assert.True(timer.killed);
                 Assert.False(before.HasExited);
+                // Its finalizer would act on the process table of a later test's timer.
+                System.GC.SuppressFinalize(timer);
             }
             finally
             {
