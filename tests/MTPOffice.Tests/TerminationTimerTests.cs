@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -18,32 +19,50 @@ namespace MTPO.Tests
             return Process.Start(new ProcessStartInfo(program, "60") { UseShellExecute = false });
         }
 
+        /// <summary>
+        /// Runs in an application domain of its own: the timer that Run starts is never stopped, and
+        /// would go on killing the processes that later tests watch.
+        /// </summary>
+        public class Scenario : MarshalByRefObject
+        {
+            public void Run()
+            {
+                var before = StartFake("winword");
+                try
+                {
+                    var timer = new TerminationTimer { isWord = true };
+                    timer.Init();
+                    var after = StartFake("winword");
+                    TerminationTimer.SetProcess("winword");
+                    Assert.Equal(after.Id, TerminationTimer.pid);
+
+                    timer.Run(11);
+                    Assert.True(after.WaitForExit(5000));
+                    for (var i = 0; i < 20 && !timer.killed; i++)
+                    {
+                        Thread.Sleep(100);
+                    }
+                    Assert.True(timer.killed);
+                    Assert.False(before.HasExited);
+                }
+                finally
+                {
+                    before.Kill();
+                }
+            }
+        }
+
         [Fact]
         public void KillsOnlyTheProcessStartedAfterInit()
         {
-            var before = StartFake("winword");
+            var domain = AppDomain.CreateDomain("timer", null, AppDomain.CurrentDomain.SetupInformation);
             try
             {
-                var timer = new TerminationTimer { isWord = true };
-                timer.Init();
-                var after = StartFake("winword");
-                TerminationTimer.SetProcess("winword");
-                Assert.Equal(after.Id, TerminationTimer.pid);
-
-                timer.Run(11);
-                Assert.True(after.WaitForExit(5000));
-                for (var i = 0; i < 20 && !timer.killed; i++)
-                {
-                    Thread.Sleep(100);
-                }
-                Assert.True(timer.killed);
-                Assert.False(before.HasExited);
-                // Its finalizer would act on the process table of a later test's timer.
-                System.GC.SuppressFinalize(timer);
+                ((Scenario)domain.CreateInstanceAndUnwrap(typeof(Scenario).Assembly.FullName, typeof(Scenario).FullName)).Run();
             }
             finally
             {
-                before.Kill();
+                AppDomain.Unload(domain);
             }
         }
     }
