@@ -143,24 +143,24 @@ namespace MTPO
                     var customKey4 = "";
                     var customKey5 = "";
 
-                    var ppiLogFilePath = string.Empty;
+                    var missingFontsFilePath = string.Empty;
                     var libraryLogPath = string.Empty;
                     var customChineseLicense = 0;
 
-                    var useVbaDoc = false;
+                    var usePageRange = false;
                     var optimizeForPrint = false;
 
                     var exportFormat = WdExportFormat.wdExportFormatPDF;
-                    var puExportFormat = PowerPoint.PpFixedFormatType.ppFixedFormatTypePDF;
-                    var puPub1ExportFormat = Publisher.PbFixedFormatType.pbFixedFormatTypePDF;
-                    // xlsIsPDF is passed on to the Word, PowerPoint, Visio, Publisher and
+                    var pptExportFormat = PowerPoint.PpFixedFormatType.ppFixedFormatTypePDF;
+                    var pubExportFormat = Publisher.PbFixedFormatType.pbFixedFormatTypePDF;
+                    // useISO19005_1 is passed on to the Word, PowerPoint, Visio, Publisher and
                     // OpenOffice converters as well. It stays true only for the default PDFA and
                     // is cleared by both -f PDF and -f XPS.
-                    var xlsIsPDF = true;
+                    var useISO19005_1 = true;
 
                     var optimizeFor = WdExportOptimizeFor.wdExportOptimizeForOnScreen;
-                    var puExportIntent = PowerPoint.PpFixedFormatIntent.ppFixedFormatIntentScreen;
-                    var puPub1ExportIntent = Publisher.PbFixedFormatIntent.pbIntentStandard;
+                    var pptExportIntent = PowerPoint.PpFixedFormatIntent.ppFixedFormatIntentScreen;
+                    var pubExportIntent = Publisher.PbFixedFormatIntent.pbIntentStandard;
 
                     var exportRange = WdExportRange.wdExportAllDocument;
                     var exportFrom = 1;
@@ -193,7 +193,7 @@ namespace MTPO
 
                     // The default is a single space, handed to the converters unchanged unless -P
                     // replaces it.
-                    var successString = " ";
+                    var password = " ";
 
                     var terminationTimerSeconds = -1;
 
@@ -235,15 +235,15 @@ namespace MTPO
                                 if (ef == "XPS")
                                 {
                                     exportFormat = WdExportFormat.wdExportFormatXPS;
-                                    puExportFormat = PowerPoint.PpFixedFormatType.ppFixedFormatTypeXPS;
+                                    pptExportFormat = PowerPoint.PpFixedFormatType.ppFixedFormatTypeXPS;
                                     // XPS changes the format for Word and PowerPoint here. The
                                     // Publisher format stays PDF, and Excel's format is derived
                                     // later from exportFormat.
-                                    xlsIsPDF = false;
+                                    useISO19005_1 = false;
                                 }
                                 else if (ef == "PDF")
                                 {
-                                    xlsIsPDF = false;
+                                    useISO19005_1 = false;
                                 }
                                 else if (ef == "PDFA")
                                 {
@@ -262,8 +262,8 @@ namespace MTPO
                                 if (op == "PRINT")
                                 {
                                     optimizeFor = WdExportOptimizeFor.wdExportOptimizeForPrint;
-                                    puExportIntent = PowerPoint.PpFixedFormatIntent.ppFixedFormatIntentPrint;
-                                    puPub1ExportIntent = Publisher.PbFixedFormatIntent.pbIntentPrinting;
+                                    pptExportIntent = PowerPoint.PpFixedFormatIntent.ppFixedFormatIntentPrint;
+                                    pubExportIntent = Publisher.PbFixedFormatIntent.pbIntentPrinting;
                                     optimizeForPrint = true;
                                 }
                                 else if (op == "SCREEN")
@@ -281,10 +281,10 @@ namespace MTPO
                             case 's':
                                 exportFrom = getNumber(optionWord);
                                 // Setting either end of the range switches Word to a from/to
-                                // export. useVbaDoc carries the same request to the OpenOffice
+                                // export. usePageRange carries the same request to the OpenOffice
                                 // converter.
                                 exportRange = WdExportRange.wdExportFromTo;
-                                useVbaDoc = true;
+                                usePageRange = true;
                                 break;
 
                             // page range end
@@ -293,7 +293,7 @@ namespace MTPO
                                 // inner catch turns that into exit code 401, not a 1xx code.
                                 exportTo = getNumber(optionWord);
                                 exportRange = WdExportRange.wdExportFromTo;
-                                useVbaDoc = true;
+                                usePageRange = true;
                                 break;
 
                             // export markup
@@ -431,7 +431,7 @@ namespace MTPO
                                 break;
 
                             case 'M':
-                                ppiLogFilePath = getParameter(optionWord);
+                                missingFontsFilePath = getParameter(optionWord);
                                 break;
 
                             case 'T':
@@ -445,7 +445,7 @@ namespace MTPO
                                 break;
 
                             case 'P':
-                                successString = getParameter(optionWord);
+                                password = getParameter(optionWord);
                                 break;
 
                             case 'F':
@@ -582,7 +582,7 @@ namespace MTPO
                         // For Excel without -B, the target path is passed without an extension.
                         // The Excel converter receives the extension separately, and indexing and
                         // overwrite treat the path as a bare base name.
-                        var exportRangeResultIsPdf = isExcelDoc && !excelPageLayout;
+                        var targetIsSheetFolder = isExcelDoc && !excelPageLayout;
 
                         // target path is only needed if it is different from the source document
                         if (targetDirectory.Length == 0)
@@ -602,7 +602,7 @@ namespace MTPO
                                 sourceDocWithoutExtension = sourceDocWithoutExtension.Substring(0, sourceDocWithoutExtension.Length - fileinfo.Extension.Length);
                             }
                             inputTargetDoc = sourceDocWithoutExtension;
-                            if (!exportRangeResultIsPdf)
+                            if (!targetIsSheetFolder)
                             {
                                 // For example, report becomes report.pdf, or report.xps when the
                                 // format is XPS.
@@ -614,10 +614,10 @@ namespace MTPO
                         // directory or the source file's directory.
                         targetDoc = targetPath + '\\' + inputTargetDoc;
 
-                        var ffi = new FileInfo(targetDoc);
+                        var targetInfo = new FileInfo(targetDoc);
 
                         // if there is no extension we use the default extension pdf
-                        if (!exportRangeResultIsPdf && ffi.Extension.Length == 0)
+                        if (!targetIsSheetFolder && targetInfo.Extension.Length == 0)
                         {
                             targetDoc = targetDoc + extension;
                         }
@@ -626,11 +626,11 @@ namespace MTPO
                         {
                             // Without -w, an existing file or directory of the same name is never
                             // replaced. A numbered name is chosen instead.
-                            targetDoc = indexFile(targetDoc, exportRangeResultIsPdf); // take care about potentially existing files
+                            targetDoc = indexFile(targetDoc, targetIsSheetFolder); // take care about potentially existing files
                         }
                         else
                         {
-                            if (exportRangeResultIsPdf)
+                            if (targetIsSheetFolder)
                             {
                                 if (File.Exists(targetDoc))
                                 {
@@ -660,7 +660,7 @@ namespace MTPO
                             // other converters report failure only by throwing.
                             exitcode = word.ConvertDocument(sourceDoc, targetDoc, exportFormat, optimizeFor,
                                 exportRange, exportFrom, exportTo, exportItem,
-                                exportProperties, exportCreateBookmarks, exportDocStructTags, exportMissingFontsAsBitmaps, xlsIsPDF, ppiLogFilePath, successString, customSettings);
+                                exportProperties, exportCreateBookmarks, exportDocStructTags, exportMissingFontsAsBitmaps, useISO19005_1, missingFontsFilePath, password, customSettings);
                         }
                         else if (isExcelDoc && !processAllFiles)
                         {
@@ -671,25 +671,25 @@ namespace MTPO
                                 excelExportFormat = XlFixedFormatType.xlTypeXPS;
                             }
                             excel.ConvertDocument(sourceDoc, targetDoc, extension, excelExportFormat,
-                                exportProperties, excelPageLayout, customizedParametersSuppressAlert, successString, customSettings);
+                                exportProperties, excelPageLayout, customizedParametersSuppressAlert, password, customSettings);
                         }
                         else if (isPowerPointDoc && !processAllFiles)
                         {
                             var pp = new PowerPointConversion();
-                            pp.ConvertDocument(sourceDoc, targetDoc, puExportFormat, puExportIntent,
-                                exportProperties, exportDocStructTags, exportMissingFontsAsBitmaps, xlsIsPDF, successString);
+                            pp.ConvertDocument(sourceDoc, targetDoc, pptExportFormat, pptExportIntent,
+                                exportProperties, exportDocStructTags, exportMissingFontsAsBitmaps, useISO19005_1, password);
                         }
                         else if (isVisioDoc && !processAllFiles)
                         {
                             var visio = new VisioConversion();
                             visio.ConvertDocument(sourceDoc, targetDoc,
-                                exportProperties, exportDocStructTags, xlsIsPDF);
+                                exportProperties, exportDocStructTags, useISO19005_1);
                         }
                         else if (isPublisherDoc && !processAllFiles)
                         {
                             var publisher = new PublisherConversion();
-                            publisher.ConvertDocument(sourceDoc, targetDoc, puPub1ExportFormat, puPub1ExportIntent,
-                                exportProperties, exportDocStructTags, exportMissingFontsAsBitmaps, xlsIsPDF);
+                            publisher.ConvertDocument(sourceDoc, targetDoc, pubExportFormat, pubExportIntent,
+                                exportProperties, exportDocStructTags, exportMissingFontsAsBitmaps, useISO19005_1);
                         }
                         else if (isProjectDoc && !processAllFiles)
                         {
@@ -701,8 +701,8 @@ namespace MTPO
                             // Anything not matched above, or everything when -a is given, goes to
                             // OpenOffice.
                             var ooo = new OOConversion();
-                            ooo.ConvertDocument(sourceDoc, targetDoc, xlsIsPDF,
-                                useVbaDoc, exportFrom, exportTo, optimizeForPrint, showCustomSettingsDialog,
+                            ooo.ConvertDocument(sourceDoc, targetDoc, useISO19005_1,
+                                usePageRange, exportFrom, exportTo, optimizeForPrint, showCustomSettingsDialog,
                                 useDocumentPaperSize);
                         }
 
@@ -832,9 +832,9 @@ namespace MTPO
             {
                 var process = Process.GetCurrentProcess();
                 var module = process.MainModule;
-                var pathToWorker = module.FileName;
+                var pathToProgram = module.FileName;
 
-                var fi = new FileInfo(pathToWorker);
+                var fi = new FileInfo(pathToProgram);
                 var pathToExecutable = fi.Directory.FullName;
                 // The worker executable is expected in a "2010" subdirectory next to the running
                 // executable.
