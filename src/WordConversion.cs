@@ -91,13 +91,12 @@ public class WordConversion
         // Additional declares 
 
         object missingValue = Type.Missing;
-        object SourceDoc = sourceDocPath;
-        string targetFile = targetFilePath;
-        object addToRecentFiles = false;
+        object sourceDoc = sourceDocPath;
+        object readOnly = false;
 
-        object pass = paramPassword;
+        object password = paramPassword;
         object confirmConversion = false;
-        object passtemplate = false;
+        object visible = false;
 
         // The custom flag overrides the caller's optimization and item arguments: print quality
         // with markup.
@@ -112,14 +111,13 @@ public class WordConversion
             // Only logged; the open still runs with the full password.
             if (paramPassword.Length > 15) 
             {
-                        string fpwl = "Warning: Password too long (max. 15 characters)";
-                        MTPOfficeLib.LogToDebugWindow(fpwl, 1000);
+                MTPOfficeLib.LogToDebugWindow("Warning: Password too long (max. 15 characters)", 1000);
             }
 
             // Open document in Word
-            wordDoc = appWord.Documents.Open(ref SourceDoc, ref confirmConversion, ref addToRecentFiles,
-                ref missingValue, ref pass, ref missingValue, ref missingValue, ref missingValue, ref missingValue,
-                ref missingValue, ref missingValue, ref passtemplate, ref missingValue, ref missingValue, ref missingValue, ref missingValue);
+            wordDoc = appWord.Documents.Open(ref sourceDoc, ref confirmConversion, ref readOnly,
+                ref missingValue, ref password, ref missingValue, ref missingValue, ref missingValue, ref missingValue,
+                ref missingValue, ref missingValue, ref visible, ref missingValue, ref missingValue, ref missingValue, ref missingValue);
             
             // The call to Documents.Open() may succeed even when the document cannot be opened, with
             // the returned Word.Document instance being invalid. We need to check if the
@@ -134,11 +132,10 @@ public class WordConversion
             if (paramStartPage != 1 || paramEndPage != 999999)
             {
                 object useHeadersAndFooters = true;
-                WdStatistic stat = WdStatistic.wdStatisticPages;
                 // Headers and footers are included in the count, for example 12 pages; a StartPage
                 // of 13 with wdExportFromTo is then rejected.
-                int cp = wordDoc.ComputeStatistics(stat, ref useHeadersAndFooters);
-                if (paramExportRange == WdExportRange.wdExportFromTo && paramStartPage > cp)
+                int pageCount = wordDoc.ComputeStatistics(WdStatistic.wdStatisticPages, ref useHeadersAndFooters);
+                if (paramExportRange == WdExportRange.wdExportFromTo && paramStartPage > pageCount)
                 {
                    throw new MTPO.ProcessException("Parameter StartPage exceeds page range.");
                 }
@@ -160,7 +157,7 @@ public class WordConversion
             }
 
             // Save document into PDF or XPS format
-            wordDoc.ExportAsFixedFormat(targetFile, targetFormat, false, paramExportOptimizeFor, paramExportRange, paramStartPage, paramEndPage, paramExportItem, paramIncludeDocProps, true, paramCreateBookmarks, paramDocStructureTags, paramBitmapMissingFonts, paramUseISO19005_1, ref missingValue);
+            wordDoc.ExportAsFixedFormat(targetFilePath, targetFormat, false, paramExportOptimizeFor, paramExportRange, paramStartPage, paramEndPage, paramExportItem, paramIncludeDocProps, true, paramCreateBookmarks, paramDocStructureTags, paramBitmapMissingFonts, paramUseISO19005_1, ref missingValue);
 
         }
         catch (Exception ex)
@@ -215,12 +212,12 @@ public class WordConversion
     /// </summary>
     private bool isPasswordProtected(string msg)
     {
-        List<string> doubleExport = new List<string>(new string[]{@"The password is incorrect.",
+        List<string> passwordMessages = new List<string>(new string[]{@"The password is incorrect.",
             @"Falsches Kennwort.",
             @"Mot de passe incorrect.",
             @"La contraseña es incorrecta."});
 
-        return doubleExport.Any(msg.Contains);
+        return passwordMessages.Any(msg.Contains);
     }
 
 
@@ -232,10 +229,10 @@ public class WordConversion
     {
 
 		wordDocument.Activate();
-	 	Microsoft.Office.Interop.Word.Dialog prevFont = wordApplication.Dialogs[Microsoft.Office.Interop.Word.WdWordDialog.wdDialogToolsFontSubstitution];
-	 	Type prevFontType = typeof(Microsoft.Office.Interop.Word.Dialog);
+	 	Microsoft.Office.Interop.Word.Dialog fontSubstitutionDialog = wordApplication.Dialogs[Microsoft.Office.Interop.Word.WdWordDialog.wdDialogToolsFontSubstitution];
+	 	Type dialogType = typeof(Microsoft.Office.Interop.Word.Dialog);
 	
-	  	string fontName = (string)prevFontType.InvokeMember("UnavailableFont", BindingFlags.GetProperty | BindingFlags.Instance | BindingFlags.Public, null, prevFont, null);
+	  	string fontName = (string)dialogType.InvokeMember("UnavailableFont", BindingFlags.GetProperty | BindingFlags.Instance | BindingFlags.Public, null, fontSubstitutionDialog, null);
 
 		return (fontName.Length > 0);
     }
@@ -247,7 +244,7 @@ public class WordConversion
     private void createPackageFromWordOpenXML(string wordOpenXML, string filePath)
     {
 
-        string ct = "http://schemas.microsoft.com/office/2006/xmlPackage";
+        string pkgNamespace = "http://schemas.microsoft.com/office/2006/xmlPackage";
 
         Package wordPackage = Package.Open(filePath, FileMode.Create);
         try
@@ -256,16 +253,16 @@ public class WordConversion
             XPathNavigator nav = doc.CreateNavigator();
             // The namespace for pkg:part.
             XmlNamespaceManager manager = new XmlNamespaceManager(nav.NameTable);
-            manager.AddNamespace("pkg", ct);
+            manager.AddNamespace("pkg", pkgNamespace);
             // Select each package part.
             XPathNodeIterator partIter = nav.Select("//pkg:part", manager);
 
             while (partIter.MoveNext())
             {
                 // Get the part URI.
-                Uri partUri = new Uri(partIter.Current.GetAttribute("name", ct), UriKind.Relative);
+                Uri partUri = new Uri(partIter.Current.GetAttribute("name", pkgNamespace), UriKind.Relative);
                 // Create the document part, using the URI and the content type.
-                PackagePart part = wordPackage.CreatePart(partUri, partIter.Current.GetAttribute("contentType", ct));
+                PackagePart part = wordPackage.CreatePart(partUri, partIter.Current.GetAttribute("contentType", pkgNamespace));
 
                 // The xmlData wrapper is stripped so each part's stream holds only its own XML,
                 // written as UTF-8.
@@ -296,17 +293,17 @@ public class WordConversion
 
         foreach (HeaderPart hp in doc.MainDocumentPart.HeaderParts)
         {
-            var oc = hp.Header.Descendants<RunFonts>();
-            if (oc != null)
+            runfonts = hp.Header.Descendants<RunFonts>();
+            if (runfonts != null)
             {
-                var temp = oc.Select(c => (c.Ascii != null && c.Ascii.HasValue) ? c.Ascii.InnerText : string.Empty).Distinct().ToList();
+                var temp = runfonts.Select(c => (c.Ascii != null && c.Ascii.HasValue) ? c.Ascii.InnerText : string.Empty).Distinct().ToList();
                 fonts.AddRange(temp);
             }
         }
 
-        foreach (FooterPart hp in doc.MainDocumentPart.FooterParts)
+        foreach (FooterPart fp in doc.MainDocumentPart.FooterParts)
         {
-            runfonts = hp.Footer.Descendants<RunFonts>();
+            runfonts = fp.Footer.Descendants<RunFonts>();
             if (runfonts != null)
             {
                 var temp = runfonts.Select(c => (c.Ascii != null && c.Ascii.HasValue) ? c.Ascii.InnerText : string.Empty).Distinct().ToList();
@@ -370,8 +367,7 @@ public class WordConversion
         catch (Exception e)
         {
             // Failure here only loses the font list; the conversion itself continues.
-            string fpwl = "Warning (OpenXML failed): " + e.Message;
-            MTPOfficeLib.LogToDebugWindow(fpwl, 1000);
+            MTPOfficeLib.LogToDebugWindow("Warning (OpenXML failed): " + e.Message, 1000);
         }
         finally
         {
