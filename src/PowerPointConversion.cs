@@ -25,8 +25,8 @@ public class PowerPointConversion
             throw new MTPO.ProcessException("The specified source document does not exist.");
             
         }
-        Microsoft.Office.Interop.PowerPoint.ApplicationClass appIMPR = null;
-        Microsoft.Office.Interop.PowerPoint.Presentation docIMPR = null;
+        Microsoft.Office.Interop.PowerPoint.ApplicationClass appPowerPoint = null;
+        Microsoft.Office.Interop.PowerPoint.Presentation docPowerPoint = null;
         string logMsg = "";
 
         // Try to start new instance of PowerPoint
@@ -34,7 +34,7 @@ public class PowerPointConversion
         {
             // A new PowerPoint process is started for each conversion and quit in the finally
             // block.
-            appIMPR = new Microsoft.Office.Interop.PowerPoint.ApplicationClass();
+            appPowerPoint = new Microsoft.Office.Interop.PowerPoint.ApplicationClass();
             logMsg = "Starting new instance of PowerPoint.";
         }
 
@@ -44,7 +44,7 @@ public class PowerPointConversion
             throw new MTPO.NoMSOfficeException("The PowerPoint application could not be started.");
         }
 
-        if (appIMPR == null)
+        if (appPowerPoint == null)
         {
             throw new MTPO.NoMSOfficeException("The PowerPoint application could not be started.");
         }
@@ -57,32 +57,32 @@ public class PowerPointConversion
         // Create a file object for the document and open it using Office Interop 12
         object missingValue = Type.Missing;
 
-        MsoTriState WithWindow = MsoTriState.msoTrue;
-        MsoTriState ReadOnly = MsoTriState.msoTrue;
-        MsoTriState WithOutWindow = MsoTriState.msoFalse;
-        MsoTriState Untitled = MsoTriState.msoFalse;
+        MsoTriState readOnly = MsoTriState.msoTrue;
+        MsoTriState untitled = MsoTriState.msoTrue;
+        MsoTriState withWindow = MsoTriState.msoFalse;
+        MsoTriState frameSlides = MsoTriState.msoFalse;
         PpPrintHandoutOrder handoutOrder = PpPrintHandoutOrder.ppPrintHandoutHorizontalFirst;
-        PpPrintOutputType OutputType = PpPrintOutputType.ppPrintOutputSlides;
-        MsoTriState PrintHiddenSlides = MsoTriState.msoFalse;
-        PrintRange PrintRange = null;
-        PpPrintRangeType RangeType = PpPrintRangeType.ppPrintAll;
-        string UseOutputFileName = "";
-        // Passed as the sixth export argument, after the caller's document-properties flag.
-        bool includeDocProps = true;
+        PpPrintOutputType outputType = PpPrintOutputType.ppPrintOutputSlides;
+        MsoTriState printHiddenSlides = MsoTriState.msoFalse;
+        PrintRange printRange = null;
+        PpPrintRangeType rangeType = PpPrintRangeType.ppPrintAll;
+        string slideShowName = "";
+        // Passed as KeepIRMSettings, after the caller's document-properties flag.
+        bool keepIRMSettings = true;
 
         try
         {
             // The password is embedded in the file name between "::" markers; an empty password
             // still yields the markers.
-            docIMPR = appIMPR.Presentations.Open(sourceDocPath + @"::" + paramPassword + @"::", WithWindow, ReadOnly, WithOutWindow);
+            docPowerPoint = appPowerPoint.Presentations.Open(sourceDocPath + @"::" + paramPassword + @"::", readOnly, untitled, withWindow);
 
-            if (docIMPR == null)
+            if (docPowerPoint == null)
             {
                 throw new MTPO.ProcessException("The document is not valid.");
             }
             // Only slides are exported, in full, without hidden slides.
-            docIMPR.ExportAsFixedFormat(targetFilePath, paramType, paramIntent, Untitled,
-                handoutOrder, OutputType, PrintHiddenSlides, PrintRange, RangeType, UseOutputFileName, includeDocProperties, includeDocProps, paramDocStructureTags, paramBitmapMissingFonts, paramUseISO19005_1, missingValue);
+            docPowerPoint.ExportAsFixedFormat(targetFilePath, paramType, paramIntent, frameSlides,
+                handoutOrder, outputType, printHiddenSlides, printRange, rangeType, slideShowName, includeDocProperties, keepIRMSettings, paramDocStructureTags, paramBitmapMissingFonts, paramUseISO19005_1, missingValue);
 
         }
         catch (Exception ex)
@@ -99,20 +99,20 @@ public class PowerPointConversion
         finally
         {
             // Close and release objects
-            if (docIMPR != null)
+            if (docPowerPoint != null)
             {
-                docIMPR.Close();
+                docPowerPoint.Close();
                 // Releasing the wrappers after Close and Quit lets the PowerPoint process end.
-                if (System.Runtime.InteropServices.Marshal.IsComObject(docIMPR))
-                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(docIMPR);
-                docIMPR = null;
+                if (System.Runtime.InteropServices.Marshal.IsComObject(docPowerPoint))
+                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(docPowerPoint);
+                docPowerPoint = null;
             }
-            if (appIMPR != null)
+            if (appPowerPoint != null)
             {
-                appIMPR.Quit();
-                if (System.Runtime.InteropServices.Marshal.IsComObject(appIMPR))
-                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(appIMPR);
-                appIMPR = null;
+                appPowerPoint.Quit();
+                if (System.Runtime.InteropServices.Marshal.IsComObject(appPowerPoint))
+                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(appPowerPoint);
+                appPowerPoint = null;
             }
 
             // To make sure the PowerPoint process is killed even under heavy load
@@ -134,11 +134,11 @@ public class PowerPointConversion
     /// </summary>
     private bool isPasswordProtected(string msg)
     {
-        List<string> doubleExport = new List<string>(new string[]{@"Reenter the &password required to open files",
+        List<string> passwordPrompts = new List<string>(new string[]{@"Reenter the &password required to open files",
             @"Geben Sie das &Kennwort zum Öffnen der Datei erneut ein",
             @"Retapez le &mot de passe requis pour ouvrir les fichiers",
             @"Escri&bir de nuevo la contraseña necesaria para abrir los archivos"});
 
-        return doubleExport.Any(msg.Contains);
+        return passwordPrompts.Any(msg.Contains);
     }
 }
