@@ -77,16 +77,16 @@ public class VisioConversion
         int ToSheetID = 0;
 
 
-        bool keepOpen = false;
-        // Pages are always exported in black and white.
-        bool printInBW = true;
+        bool colorAsBlack = false;
+        // Pages are exported in colour, with their backgrounds.
+        bool includeBackground = true;
 
         object missingValue = Type.Missing;
 
         try
         {
             // Open the document (hidden)
-            docVisio = appVisio.Documents.OpenEx(sourceDocPath, (short)320);
+            docVisio = appVisio.Documents.OpenEx(sourceDocPath, 320);
 
 
             // The call to Documents.Open() may succeed even when the document cannot be opened, with
@@ -101,7 +101,7 @@ public class VisioConversion
             // Save document into PDF or XPS format
 
             docVisio.ExportAsFixedFormat(exportFormat, targetFilePath, exportIntent, rangeType, 
-                FromSheetID, ToSheetID, keepOpen, printInBW, includeDocProperties, paramDocStructureTags, paramUseISO19005_1, missingValue);
+                FromSheetID, ToSheetID, colorAsBlack, includeBackground, includeDocProperties, paramDocStructureTags, paramUseISO19005_1, missingValue);
 
         }
         catch (Exception ex)
