@@ -88,7 +88,7 @@ public class MSProjectConversion
         catch (Exception Excep)
         {
 
-            // Shut down Micorsoft MSProject through the Office interface
+            // Shut down Microsoft MSProject through the Office interface
             if (appMSProject != null)
             {
                 // Files are closed without saving first, so the following Quit should find nothing
@@ -100,7 +100,7 @@ public class MSProjectConversion
             // Again, pass the exception back up
             throw (Excep);
         }
-        // Shut down Micorsoft MSProject through the Office interface
+        // Shut down Microsoft MSProject through the Office interface
         if (appMSProject != null)
         {
             // The same shutdown as on the failure path; both must stay in step or the success path

@@ -225,8 +225,7 @@ namespace MTPO
         public void Init()
         {
             // Each enabled suite adds its running processes to the same table, keyed by process
-            // id. The stored counter value is not read by the code shown; only key membership
-            // matters.
+            // id. The stored counter value is never read; only key membership matters.
             if (isWord)
             {
                 int i = 0;
