@@ -56,6 +56,11 @@ namespace MTPO
         private bool enabled { get; set; }
 
         /// <summary>
+        /// The timer started by Run, held so that it is not collected while the conversion runs
+        /// </summary>
+        private System.Threading.Timer timer;
+
+        /// <summary>
         /// Public Killed flag for TerminationTimer class
         /// </summary>
         public bool killed { get; set; }
@@ -301,10 +306,10 @@ namespace MTPO
                 return;
             }
             MTPOfficeLib.LogToDebugWindow("Running timer");
-            // The period is the timeout minus 10 seconds. For example, -T 70 gives ticks at 0 s
-            // (arm) and 60 s (kill). The Timer object is not stored, so nothing here cancels it
-            // after a successful conversion.
-            new System.Threading.Timer(new System.Threading.TimerCallback(this.TimeoutCallback), null, 0, (timeout - 10) * 1000);
+            // The period is the timeout minus 10 seconds, and at least 1 second. For example,
+            // -T 70 gives ticks at 0 s (arm) and 60 s (kill), and -T 5 at 0 s and 1 s. Nothing
+            // here cancels the timer after a successful conversion.
+            this.timer = new System.Threading.Timer(new System.Threading.TimerCallback(this.TimeoutCallback), null, 0, Math.Max(timeout - 10, 1) * 1000);
         }
     }
 }

@@ -36,7 +36,7 @@ namespace MTPO.Tests
                     TerminationTimer.SetProcess("winword");
                     Assert.Equal(after.Id, TerminationTimer.pid);
 
-                    timer.Run(11);
+                    timer.Run(5);
                     Assert.True(after.WaitForExit(5000));
                     for (var i = 0; i < 20 && !timer.killed; i++)
                     {
