@@ -49,8 +49,8 @@ public class MSProjectConversion
         try
         {
 
-            // Only the pool-open argument is set: pjPromptPool is passed to FileOpen as its
-            // pool-open argument; every other option keeps the application default.
+            // Only the pool-open argument is set: pjPoolReadOnly opens a sharer's resource pool
+            // read-only, with no prompt; every other option keeps the application default.
             bool bResult = appMSProject.FileOpen(sourceDocPath,
                 Type.Missing, 
                 Type.Missing, 
@@ -62,7 +62,7 @@ public class MSProjectConversion
                 Type.Missing,
                 Type.Missing,
                 Type.Missing,
-                PjPoolOpen.pjPromptPool,
+                PjPoolOpen.pjPoolReadOnly,
                 Type.Missing,
                 Type.Missing,
                 Type.Missing,

@@ -11,7 +11,7 @@ namespace Microsoft.Office.Interop.MSProject
 
     public enum PjPoolOpen
     {
-        pjPromptPool = 0
+        pjPoolReadOnly = 1
     }
 
     public enum PjSaveType
