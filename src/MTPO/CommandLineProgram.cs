@@ -656,11 +656,12 @@ namespace MTPO
                         if ((isWordDoc) && (!processAllFiles))
                         {
                             var word = new WordConversion();
-                            // Only the Word converter's return value is used as the exit code. The
-                            // other converters report failure only by throwing.
-                            exitcode = word.ConvertDocument(sourceDoc, targetDoc, exportFormat, optimizeFor,
+                            // Only the Word converter's return value is used as the exit code; the
+                            // highest over the batch is kept, so an earlier file's 1 is not lost.
+                            // The other converters report failure only by throwing.
+                            exitcode = Math.Max(exitcode, word.ConvertDocument(sourceDoc, targetDoc, exportFormat, optimizeFor,
                                 exportRange, exportFrom, exportTo, exportItem,
-                                exportProperties, exportCreateBookmarks, exportDocStructTags, exportMissingFontsAsBitmaps, useISO19005_1, missingFontsFilePath, password, customSettings);
+                                exportProperties, exportCreateBookmarks, exportDocStructTags, exportMissingFontsAsBitmaps, useISO19005_1, missingFontsFilePath, password, customSettings));
                         }
                         else if (isExcelDoc && !processAllFiles)
                         {
