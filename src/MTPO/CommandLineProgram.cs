@@ -69,10 +69,15 @@ namespace MTPO
                     // start from command line, first word not starting with - sign
                     var i = 0;
                     // Source paths are all leading arguments up to the first one that starts with
-                    // '-'. Everything after that point is treated as options.
+                    // '-'. Everything after that point is treated as options. Empty arguments are
+                    // skipped.
                     for (; i < args.Length; i++)
                     {
                         var word = args[i];
+                        if (word.Length < 1)
+                        {
+                            continue;
+                        }
                         if (word[0] == '-')
                         {
                             break;
@@ -289,8 +294,8 @@ namespace MTPO
 
                             // page range end
                             case 'e':
-                                // getNumber throws ArgumentException on a non-numeric value. The
-                                // inner catch turns that into exit code 401, not a 1xx code.
+                                // getNumber throws CommandLineException on a non-numeric value,
+                                // which ends the run with exit code 100.
                                 exportTo = getNumber(optionWord);
                                 exportRange = WdExportRange.wdExportFromTo;
                                 usePageRange = true;
@@ -715,6 +720,16 @@ namespace MTPO
                         MTPOfficeLib.LogToDebugWindow("One document converted.");
                     }
                 }
+                catch (CommandLineException e)
+                {
+                    if (hasConsole)
+                    {
+                        Console.WriteLine(e.Message);
+                        ShowUsage();
+                    }
+                    MTPOfficeLib.LogToDebugWindow(e.Message);
+                    exitcode = 100; // wrong command line option
+                }
                 catch (NoMSOfficeException e)
                 {
                     // Exit codes 300 to 399 mean the office application itself was missing or
@@ -1078,7 +1093,7 @@ namespace MTPO
             // else
             var text = "Value not numeric in option: ";
             text += option;
-            throw new ArgumentException(text);
+            throw new CommandLineException(text);
         }
 
         /// <summary>
@@ -1095,7 +1110,7 @@ namespace MTPO
             // is rejected.
             if (option.Length < 3)
             {
-                throw new ArgumentException(text);
+                throw new CommandLineException(text);
             }
 
             var valueString = option.Substring(2);
@@ -1118,7 +1133,7 @@ namespace MTPO
             // A value made only of whitespace is rejected the same way as a missing value.
             if (valueString.Length < 1)
             {
-                throw new ArgumentException(text);
+                throw new CommandLineException(text);
             }
             return valueString;
         }

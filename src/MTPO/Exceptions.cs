@@ -41,4 +41,12 @@ namespace MTPO
     {
         public TimeOutException(string message) : base(message) { }
     }
+
+    /// <summary>
+    /// An option's value is missing or not numeric (exit code 100).
+    /// </summary>
+    public class CommandLineException : Exception
+    {
+        public CommandLineException(string message) : base(message) { }
+    }
 }

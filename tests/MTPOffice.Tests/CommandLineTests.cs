@@ -50,9 +50,11 @@ namespace MTPO.Tests
         }
 
         [Fact]
-        public void NonNumericPageEndsWith401()
+        public void MissingOrNonNumericValueEndsWith100()
         {
-            Assert.Equal(401, Main(out _, "a.docx", "-s", "abc"));
+            Assert.Equal(100, Main(out var output, "a.docx", "-s", "abc"));
+            Assert.Contains("Value not numeric in option: -sabc", output);
+            Assert.Equal(100, Main(out output, "a.docx", "-d"));
         }
 
         [Fact]
